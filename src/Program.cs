@@ -17,7 +17,7 @@ namespace Brimerel.RawFileExtractor.Console
             try
             {
                 ExtractionOptions options = new ExtractionOptions();
-                CommandLine.Parser.Default.ParseArguments(args, options);              
+                CommandLine.Parser.Default.ParseArguments(() => options, args);              
 
                 // Created before the writer switch because the MongoDB and Parquet writers take
                 // this logger, and the extractor shares the same instance.
